@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace WeatherServiceLibrary
+{
+    public class WeatherResult
+    {
+        public System.Collections.Generic.IList<WeatherStation> result { get; set; }
+    }
+
+    public class ResponseMessage
+    {
+        public string message { get; set; }
+    }
+
+    /// <summary>
+    /// The public API for the weather service.
+    /// </summary>
+    public class WeatherService
+    {
+        private static readonly Uri m_climateServerUrl = new Uri("http://climate-server.example/");
+
+        /// <summary>
+        /// Downloads the weather files for the climate server.
+        /// </summary>
+        /// <param name="targetPath">The target path to which to save the file.</param>
+        public static void DownloadWeatherFiles(string targetPath, string latitude, string longitude)
+        {
+            Task.Run(async () => await DownloadWeatherFilesAsync(targetPath, latitude, longitude)).GetAwaiter().GetResult();
+        }
+
+        public static async Task DownloadWeatherFilesAsync(string targetPath, string latitude, string longitude)
+        {
+            String weatherZipPath = Path.Combine(targetPath, "weather.zip");
+            using (HttpClient client = new HttpClient())
+            {
+                client.Timeout = TimeSpan.FromSeconds(120);
+
+                var response = await client.GetAsync(new Uri(m_climateServerUrl, "/meta/v1/?fileformat=zip&count=10&search=" + latitude + "|" + longitude)).ConfigureAwait(false);
+                if (response == null)
+                {
+                    throw new System.InvalidOperationException("Failed to access the climate server for the station list.");
+                }
+                else
+                {
+                    if (response.IsSuccessStatusCode == false)
+                    {
+                        string json = await response.Content.ReadAsStringAsync();
+                        ResponseMessage err = JsonConvert.DeserializeObject<ResponseMessage>(json);
+                        throw new System.InvalidOperationException(err.message);
+                    }
+                }
+
+                string content = await response.Content.ReadAsStringAsync();
+                WeatherResult searchResult = JsonConvert.DeserializeObject<WeatherResult>(content);
+                if (searchResult == null)
+                {
+                    throw new System.InvalidOperationException("Failed to get the weather station result.");
+                }
+
+                WeatherStation station = searchResult.result.First();
+                response = await client.GetAsync(new Uri(m_climateServerUrl, $"data/v1/{station.id}/zip/")).ConfigureAwait(false);
+                if (response == null)
+                {
+                    throw new System.InvalidOperationException("Failed to access the climate server for the station weather file.");
+                }
+                else
+                {
+                    if (response.IsSuccessStatusCode == false)
+                    {
+                        throw new System.InvalidOperationException($"Error getting zip file from climate server for station id : {station.id}. {await response.Content.ReadAsStringAsync()}");
+                    }
+                }
+
+                using var fileStream = File.Open(weatherZipPath, FileMode.Create);
+                await response.Content.CopyToAsync(fileStream);
+            }
+
+            using (var archive = ZipFile.OpenRead(weatherZipPath))
+            {
+                archive.ExtractToDirectory(targetPath);
+            }
+
+            File.Delete(weatherZipPath);
+        }
+    }
+}
