@@ -2,15 +2,23 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Copy.ClimateData.ThorServiceV2;
 
 namespace WeatherServiceLibrary
 {
     public class WeatherResult
     {
         public System.Collections.Generic.IList<WeatherStation> result { get; set; }
+    }
+
+    public class WeatherStation
+    {
+        public int id { get; set; }
     }
 
     public class ResponseMessage
@@ -23,7 +31,7 @@ namespace WeatherServiceLibrary
     /// </summary>
     public class WeatherService
     {
-        private static readonly Uri m_climateServerUrl = new Uri("http://climate-server.example/");
+        private static readonly Uri m_climateServerUrl = new Uri(Environment.GetEnvironmentVariable("CLIMATE_SERVER_URL") ?? "http://climate-server.example/");
 
         /// <summary>
         /// Downloads the weather files for the climate server.
@@ -87,6 +95,43 @@ namespace WeatherServiceLibrary
             }
 
             File.Delete(weatherZipPath);
+        }
+
+        /// <summary>
+        /// Gets the stations nearest to a point, nearest first, with their distance in miles.
+        /// </summary>
+        public static Station[] GetStations(double latitude, double longitude, int count)
+        {
+            string search = latitude.ToString(CultureInfo.InvariantCulture) + "|" + longitude.ToString(CultureInfo.InvariantCulture);
+            return GetJson($"/meta/v1/?count={count}&search={search}")["result"].ToObject<Station[]>();
+        }
+
+        /// <summary>
+        /// Gets the design climate data of a station for one of its data years.
+        /// </summary>
+        public static LoadCalcWx GetLoadCalcWx(int stationID, int year)
+        {
+            return GetJson($"data/v1/{stationID}/loadcalc/?year={year}").ToObject<LoadCalcWx>();
+        }
+
+        private static JToken GetJson(string query)
+        {
+            return Task.Run(async () =>
+            {
+                using (HttpClient client = new HttpClient())
+                {
+                    client.Timeout = TimeSpan.FromSeconds(120);
+
+                    var response = await client.GetAsync(new Uri(m_climateServerUrl, query)).ConfigureAwait(false);
+                    string json = await response.Content.ReadAsStringAsync();
+                    if (response.IsSuccessStatusCode == false)
+                    {
+                        ResponseMessage err = JsonConvert.DeserializeObject<ResponseMessage>(json);
+                        throw new System.InvalidOperationException(err.message);
+                    }
+                    return JToken.Parse(json);
+                }
+            }).GetAwaiter().GetResult();
         }
     }
 }
