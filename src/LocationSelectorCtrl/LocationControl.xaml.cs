@@ -17,6 +17,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using LocationSelectorCtrlRes;
 using Copy.ClimateData;
+using WeatherServiceLibrary;
 
 namespace LocationSelectorCtrl
 {
@@ -349,7 +350,7 @@ namespace LocationSelectorCtrl
                 {
                     // Passes the height in whole pixels. The value is only sent once the page has
                     // reported it is ready.
-                    webBrowser.InvokeScript("updateMapHeight", new object[] { (int)(webBrowser.Height) });
+                    webBrowser.InvokeScript("updateMapHeight", new object[] { (int)(webBrowser.ActualHeight) });
                 }
                 catch { }
             }
@@ -568,9 +569,9 @@ namespace LocationSelectorCtrl
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Year"),
                                 belowStation.DataYears[0],
                                 m_pLocalizationResources.GetString("LocSelCtl_MapMsg_Latitude"),
-                                lat,
+                                dLat,
                                 m_pLocalizationResources.GetString("LocSelCtl_MapMsg_Longitude"),
-                                lng,
+                                dLng,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Distance"),
                                 sMiles,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Elevation"),
@@ -927,14 +928,16 @@ namespace LocationSelectorCtrl
             if (byX < 0.1) byX = 0.1d;
             if (byY < 0.1) byY = 0.1d;
 
-            if (byX < 10) byX = 10;
-            if (byY < 10) byY = 10;
+            if (byX > 10) byX = 10;
+            if (byY > 10) byY = 10;
 
-            this.LayoutTransform = new ScaleTransform(1.0d, 1.0d);
+            this.LayoutTransform = new ScaleTransform(byX, byY);
         }
 
         public void delayedRedraw()
         {
+            m_DelayedRedrawTimer.Interval = TimeSpan.FromSeconds(0.5);
+            m_DelayedRedrawTimer.Start();
         }
 
         /// <summary>
@@ -1090,6 +1093,8 @@ namespace LocationSelectorCtrl
 
         private void webBrowser_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            callJavascriptFunction_updateMapHeight();
+            delayedRedraw();
         }
 
         // The timer event that dispatches the request to load the Google Maps page

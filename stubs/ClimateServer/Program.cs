@@ -1,6 +1,7 @@
-// STAND-IN: the real climate server can't be had here. This small server answers the calls that
-// WeatherServiceLibrary makes, from its own station file (stations.json beside it), and listens on
-// loopback only. Start it with its listening prefix as the first argument.
+// STAND-IN: the real climate server and map page can't be had here. This small server answers the
+// calls that WeatherServiceLibrary makes, from its own station file (stations.json beside it), serves
+// the stand-in map page (map.html beside it) and listens on loopback only. Start it with its
+// listening prefix as the first argument.
 using System;
 using System.Globalization;
 using System.IO;
@@ -50,7 +51,11 @@ namespace ClimateServer
         private static void Answer(HttpListenerRequest request, HttpListenerResponse response)
         {
             string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
-            if (path.Length == 2 && path[0] == "meta" && path[1] == "v1")
+            if (path.Length == 1 && path[0] == "map.html")
+            {
+                Send(response, 200, "text/html", File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "map.html")));
+            }
+            else if (path.Length == 2 && path[0] == "meta" && path[1] == "v1")
             {
                 Search(request.QueryString["search"], request.QueryString["count"], response);
             }
