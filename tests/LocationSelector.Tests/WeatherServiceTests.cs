@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Copy.ClimateData.ThorServiceV2;
 using WeatherServiceLibrary;
 using Xunit;
@@ -25,7 +26,7 @@ namespace LocationSelector.Tests
         {
             Station[] stations = WeatherService.GetStations(42.4148635864258, -71.2580718994141, 2);
 
-            Assert.Equal(new[] { 744904, 725090 }, new[] { stations[0].Id, stations[1].Id });
+            Assert.Equal(new[] { 744904, 725090 }, stations.Select(s => s.Id));
             Assert.InRange(stations[0].Distance, 4.0, 4.25);
             Assert.InRange(stations[1].Distance, 13.1, 13.35);
             Assert.Equal(new[] { 2005, 2012 }, stations[1].DataYears);
