@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -148,12 +149,12 @@ namespace LocationSelectorCtrl
         /// <summary>
         /// Writes the recent-address list back under the same numbered value names that
         /// InitializeAndSetDefaultValues reads, in list order, so the newest address is saved as
-        /// number 01.
+        /// number 01. addAddressToRecentlyUsedList calls it on the control's thread after each
+        /// change.
         /// </summary>
-        ~LocationControl()
+        private void saveRecentlyUsedList()
         {
-            RegistryKey rk = Registry.CurrentUser;
-            rk = rk.CreateSubKey(m_sRegistryBase);
+            using RegistryKey rk = Registry.CurrentUser.CreateSubKey(m_sRegistryBase);
             for (int i = 0; i < comboBoxAddress.Items.Count; i++)
             {
                 string v = string.Format("{0}{1:00}", m_pLocalizationResources.GetString("LocSelCtl_Registry_PreviousAddressPrefix"), i+1);
@@ -193,8 +194,7 @@ namespace LocationSelectorCtrl
             LocalizedHashValue hash = new LocalizedHashValue();
             m_sHashValue = hash.getData("NotYetUsed");
 
-            RegistryKey rk = Registry.CurrentUser;
-            rk = rk.CreateSubKey(m_sRegistryBase);
+            using RegistryKey rk = Registry.CurrentUser.CreateSubKey(m_sRegistryBase);
 
             // Value names run from prefix01 to prefix10, the same cap of ten used by
             // addAddressToRecentlyUsedList. Empty values and duplicates are skipped, so gaps in
@@ -258,6 +258,7 @@ namespace LocationSelectorCtrl
                     // back to ten.
                     comboBoxAddress.Items.RemoveAt(10);
                 }
+                saveRecentlyUsedList();
             }
         }
 
@@ -390,7 +391,7 @@ namespace LocationSelectorCtrl
             ETimeZoneManager tzManager = new ETimeZoneManager();
 
             m_dTimeZone = tzManager.CalculateTimeZone(lat, lng);
-            comboBoxAddress.Text = lat.ToString() + "," + lng.ToString();
+            comboBoxAddress.Text = lat.ToString(CultureInfo.InvariantCulture) + "," + lng.ToString(CultureInfo.InvariantCulture);
             m_sLastVerifiedAddress = comboBoxAddress.Text;
             m_dLongitude = lng;
             m_dLatitude = lat;
@@ -542,6 +543,8 @@ namespace LocationSelectorCtrl
                             listBoxStations.Items.Add(bid + " " + string.Format("({0:0.00} {1})", dDistance * 1.609344, m_pLocalizationResources.GetString("LocSelCtl_Format_KilometresAway")));
                         }
 
+                        nIndex++;
+
                         if (m_bGoogleMapsPageLoaded)
                         {
                             string sMiles;
@@ -567,7 +570,7 @@ namespace LocationSelectorCtrl
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_WeatherStation"),
                                 bid,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Year"),
-                                belowStation.DataYears[0],
+                                (belowStation.DataYears.Length < 1 ? 0 : belowStation.DataYears[0]),
                                 m_pLocalizationResources.GetString("LocSelCtl_MapMsg_Latitude"),
                                 dLat,
                                 m_pLocalizationResources.GetString("LocSelCtl_MapMsg_Longitude"),
@@ -576,7 +579,6 @@ namespace LocationSelectorCtrl
                                 sMiles,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Elevation"),
                                 sElevation);
-                            nIndex++;
 
                             try
                             {
@@ -964,8 +966,9 @@ namespace LocationSelectorCtrl
             {
                 plname = m_pLocalizationResources.GetString("LocSelCtl_Default_NoAngleBrackets");
             }
-            // Coordinates are appended in degrees using the current culture's number format.
-            uriString = uriString + "?name=" + plname + "&lat=" + m_dLatitude.ToString() + "&lng=" + m_dLongitude.ToString();
+            // The name is escaped; coordinates are appended in degrees with a dot as the decimal
+            // mark, whatever the current culture.
+            uriString = uriString + "?name=" + Uri.EscapeDataString(plname) + "&lat=" + m_dLatitude.ToString(CultureInfo.InvariantCulture) + "&lng=" + m_dLongitude.ToString(CultureInfo.InvariantCulture);
 
             // Specify the class that can be used in JavaScript
             scriptableClass = new ScriptableClass(this); // Allows javascript to access the DLL
@@ -1052,7 +1055,7 @@ namespace LocationSelectorCtrl
         /// </summary>
         private void webBrowser_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            if (!m_bGoogleMapsPageLoaded)
+            if (!m_bGoogleMapsPageLoaded && webBrowser.Source != null)
             {
                 if (webBrowser.Source.AbsoluteUri.StartsWith(m_sGoogleMapsUrl))
                 {

@@ -59,14 +59,13 @@ namespace WeatherServiceLibrary
                     if (response.IsSuccessStatusCode == false)
                     {
                         string json = await response.Content.ReadAsStringAsync();
-                        ResponseMessage err = JsonConvert.DeserializeObject<ResponseMessage>(json);
-                        throw new System.InvalidOperationException(err.message);
+                        throw ServerError(response, json);
                     }
                 }
 
                 string content = await response.Content.ReadAsStringAsync();
                 WeatherResult searchResult = JsonConvert.DeserializeObject<WeatherResult>(content);
-                if (searchResult == null)
+                if (searchResult == null || searchResult.result == null || searchResult.result.Count == 0)
                 {
                     throw new System.InvalidOperationException("Failed to get the weather station result.");
                 }
@@ -91,7 +90,22 @@ namespace WeatherServiceLibrary
 
             using (var archive = ZipFile.OpenRead(weatherZipPath))
             {
-                archive.ExtractToDirectory(targetPath);
+                // Each file replaces the one an earlier download left; an entry that would land
+                // outside the target folder is refused, as ExtractToDirectory does.
+                string targetRoot = Path.GetFullPath(targetPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                foreach (ZipArchiveEntry entry in archive.Entries)
+                {
+                    string entryPath = Path.GetFullPath(Path.Combine(targetRoot, entry.FullName));
+                    if (!entryPath.StartsWith(targetRoot, StringComparison.Ordinal))
+                    {
+                        throw new IOException($"The weather file {entry.FullName} lies outside the target folder.");
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                    if (entry.Name.Length > 0)
+                    {
+                        entry.ExtractToFile(entryPath, true);
+                    }
+                }
             }
 
             File.Delete(weatherZipPath);
@@ -126,12 +140,28 @@ namespace WeatherServiceLibrary
                     string json = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode == false)
                     {
-                        ResponseMessage err = JsonConvert.DeserializeObject<ResponseMessage>(json);
-                        throw new System.InvalidOperationException(err.message);
+                        throw ServerError(response, json);
                     }
                     return JToken.Parse(json);
                 }
             }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// The server's own message when its answer holds one; otherwise, such as for an HTML
+        /// error page, the status code.
+        /// </summary>
+        private static InvalidOperationException ServerError(HttpResponseMessage response, string json)
+        {
+            ResponseMessage err = null;
+            try
+            {
+                err = JsonConvert.DeserializeObject<ResponseMessage>(json);
+            }
+            catch (JsonException)
+            {
+            }
+            return new System.InvalidOperationException(err?.message ?? $"The climate server answered {(int)response.StatusCode} {response.ReasonPhrase}.");
         }
     }
 }

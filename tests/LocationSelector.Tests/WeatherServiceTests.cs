@@ -16,6 +16,8 @@ namespace LocationSelector.Tests
             Directory.CreateDirectory(folder);
 
             WeatherService.DownloadWeatherFiles(folder, "42.36", "-71.01");
+            // A second download into the same folder replaces the earlier file.
+            WeatherService.DownloadWeatherFiles(folder, "42.36", "-71.01");
 
             Assert.StartsWith("725090,Boston Logan", File.ReadAllText(Path.Combine(folder, "725090.csv")));
             Assert.False(File.Exists(Path.Combine(folder, "weather.zip")));
