@@ -76,7 +76,7 @@ namespace LocationSelectorCtrl
 
         private bool m_bUserHasSubscription;
         private bool m_bGoogleMapsPageLoaded;
-        private string m_nExclamationImagePath;
+        private string m_sExclamationImagePath;
 
         private string m_sLastVerifiedAddress;
 
@@ -129,16 +129,16 @@ namespace LocationSelectorCtrl
             // is watched here to keep the default-address styling in step with every edit.
             DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ComboBox.TextProperty, typeof(ComboBox));
 
-            dpd.AddValueChanged(comboBoxAddress, comboBoxAddress_OnTextInput);
+            dpd.AddValueChanged(comboBoxAddress, comboBoxAddress_TextChanged);
 
             InitializeAndSetDefaultValues();
 
             // The timer for initializing the web page
             m_LoadMapTimer = new DispatcherTimer();
-            // Loading is deferred by half a second and fired once; dispatcherTimer_Tick stops the
+            // Loading is deferred by half a second and fired once; loadMapTimer_Tick stops the
             // timer before loading the page.
             m_LoadMapTimer.Interval = TimeSpan.FromSeconds(0.5);
-            m_LoadMapTimer.Tick += dispatcherTimer_Tick;
+            m_LoadMapTimer.Tick += loadMapTimer_Tick;
 
             // The timer for redrawing the (very small corner of the) map after the user is done resizing the window
             m_DelayedRedrawTimer = new DispatcherTimer();
@@ -171,7 +171,7 @@ namespace LocationSelectorCtrl
             m_sRegistryBase = m_pLocalizationResources.GetString("LocSelCtl_Default_RegistryKeyBase");
             m_sPreferredLanguage = m_pLocalizationResources.GetString("LocSelCtl_Default_PreferredLanguage");
             m_sGoogleMapsUrl = m_pLocalizationResources.GetString("LocSelCtl_Default_GoogleMapsUrl");
-            m_nExclamationImagePath = System.IO.Path.GetTempPath() + "ADLDEXC01625273.png";
+            m_sExclamationImagePath = System.IO.Path.GetTempPath() + "ADLDEXC01625273.png";
 
             m_pLocalizationResources.SetLanguage(m_sPreferredLanguage);
 
@@ -286,13 +286,13 @@ namespace LocationSelectorCtrl
         /// </summary>
         private string GetExclamationImagePath()
         {
-            string imgHtmlFragment = "<img src=\""+m_nExclamationImagePath+"\" alt=\"" + 
+            string imgHtmlFragment = "<img src=\""+m_sExclamationImagePath+"\" alt=\"" + 
                                          m_pLocalizationResources.GetString("LocSelCtl_Str_Exclamation") + "\" />";
-            if (!System.IO.File.Exists(m_nExclamationImagePath))
+            if (!System.IO.File.Exists(m_sExclamationImagePath))
             {
                 try
             {
-                ((System.Drawing.Image)m_pLocalizationResources.GetImage("ExclamationImage")).Save(m_nExclamationImagePath, System.Drawing.Imaging.ImageFormat.Png);
+                ((System.Drawing.Image)m_pLocalizationResources.GetImage("ExclamationImage")).Save(m_sExclamationImagePath, System.Drawing.Imaging.ImageFormat.Png);
                 }
             catch (Exception)
                 {
@@ -504,16 +504,16 @@ namespace LocationSelectorCtrl
                 try
                 {
                     int nIndex = 0;
-                    foreach (Copy.ClimateData.ThorServiceV2.Station belowStation in WeatherService.GetStations(lat, lng, MAX_WEATHER_STATIONS))
+                    foreach (Copy.ClimateData.ThorServiceV2.Station station in WeatherService.GetStations(lat, lng, MAX_WEATHER_STATIONS))
                     {
-                        double dLat = (double)belowStation.Latitude;
-                        double dLng = (double)belowStation.Longitude;
-                        double dDistance = (double)belowStation.Distance;
-                        string bid = belowStation.Id.ToString();
+                        double dLat = (double)station.Latitude;
+                        double dLng = (double)station.Longitude;
+                        double dDistance = (double)station.Distance;
+                        string sStationId = station.Id.ToString();
                         
                         // Keeps the previously chosen station selected if it is still in the new
                         // result set.
-                        if (m_sStationName.Equals(belowStation.Id.ToString()))
+                        if (m_sStationName.Equals(sStationId))
                         {
                             nSelectedIndex = nIndex;
                         }
@@ -522,40 +522,40 @@ namespace LocationSelectorCtrl
                         if (nIndex < MAX_WEATHER_STATIONS)
                         {
                             // A station with no data years gets year 0.
-                            if (belowStation.DataYears.Length < 1)
+                            if (station.DataYears.Length < 1)
                             {
                                 m_anStationYears[nIndex] = 0;
                             }
                             else
                             {
-                                m_anStationYears[nIndex] = belowStation.DataYears[0];
+                                m_anStationYears[nIndex] = station.DataYears[0];
                             }
                         }
 
                         if (m_bImperialUnits)
                         {
-                            listBoxStations.Items.Add(bid + " " + string.Format("({0:0.00} {1})", dDistance, m_pLocalizationResources.GetString("LocSelCtl_Format_MilesAway")));
+                            listBoxStations.Items.Add(sStationId + " " + string.Format("({0:0.00} {1})", dDistance, m_pLocalizationResources.GetString("LocSelCtl_Format_MilesAway")));
                         }
                         else
                         {
                             // Converts miles to kilometres; for example, 10 miles is shown as
                             // 16.09 km.
-                            listBoxStations.Items.Add(bid + " " + string.Format("({0:0.00} {1})", dDistance * 1.609344, m_pLocalizationResources.GetString("LocSelCtl_Format_KilometresAway")));
+                            listBoxStations.Items.Add(sStationId + " " + string.Format("({0:0.00} {1})", dDistance * 1.609344, m_pLocalizationResources.GetString("LocSelCtl_Format_KilometresAway")));
                         }
 
                         nIndex++;
 
                         if (m_bGoogleMapsPageLoaded)
                         {
-                            string sMiles;
-                            string sElevation = string.Format("{0:0.0000}", belowStation.Elevation);
+                            string sDistance;
+                            string sElevation = string.Format("{0:0.0000}", station.Elevation);
                             if (m_bImperialUnits)
                             {
-                                sMiles = string.Format("{0:0.00} {1}", dDistance, m_pLocalizationResources.GetString("LocSelCtl_Format_MilesAway"));
+                                sDistance = string.Format("{0:0.00} {1}", dDistance, m_pLocalizationResources.GetString("LocSelCtl_Format_MilesAway"));
                             }
                             else
                             {
-                                sMiles = string.Format("{0:0.00} {1}", dDistance * 1.609344, m_pLocalizationResources.GetString("LocSelCtl_Format_KilometresAway"));
+                                sDistance = string.Format("{0:0.00} {1}", dDistance * 1.609344, m_pLocalizationResources.GetString("LocSelCtl_Format_KilometresAway"));
                             }
 
                             string sContent = string.Format("<table width=\"{0}\">" + 
@@ -568,15 +568,15 @@ namespace LocationSelectorCtrl
                                  "</table>\n", 
                                 m_pLocalizationResources.GetString("LocSelCtl_Default_GoogleMapsToolTipWidth"),
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_WeatherStation"),
-                                bid,
+                                sStationId,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Year"),
-                                (belowStation.DataYears.Length < 1 ? 0 : belowStation.DataYears[0]),
+                                (station.DataYears.Length < 1 ? 0 : station.DataYears[0]),
                                 m_pLocalizationResources.GetString("LocSelCtl_MapMsg_Latitude"),
                                 dLat,
                                 m_pLocalizationResources.GetString("LocSelCtl_MapMsg_Longitude"),
                                 dLng,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Distance"),
-                                sMiles,
+                                sDistance,
                                 m_pLocalizationResources.GetString("LocSelCtl_Title_Elevation"),
                                 sElevation);
 
@@ -585,13 +585,13 @@ namespace LocationSelectorCtrl
                                 webBrowser.InvokeScript("addNewStationMarker", new object[] { 
                                     dLat, 
                                     dLng, 
-                                    bid, 
+                                    sStationId, 
                                     sContent }
                                 );
                             }
                             catch { }
 
-                            if (belowStation.Id.ToString().Equals("59387") && nIndex == 1)
+                            if (sStationId.Equals("59387") && nIndex == 1)
                             {
                                 bFoundNullStation = true;
                             }
@@ -992,7 +992,7 @@ namespace LocationSelectorCtrl
         }
 
         // UI COMMAND
-        private void comboBoxAddress_OnTextInput(object sender, EventArgs e)
+        private void comboBoxAddress_TextChanged(object sender, EventArgs e)
         {
             checkForDefaultAddress();
         }
@@ -1101,7 +1101,7 @@ namespace LocationSelectorCtrl
         }
 
         // The timer event that dispatches the request to load the Google Maps page
-        private void dispatcherTimer_Tick(object sender, EventArgs e)
+        private void loadMapTimer_Tick(object sender, EventArgs e)
         {
             // Stopped first so the page loads only once for each loadMap call.
             m_LoadMapTimer.Stop();
