@@ -291,12 +291,12 @@ namespace LocationSelectorCtrl
             if (!System.IO.File.Exists(m_sExclamationImagePath))
             {
                 try
-            {
-                ((System.Drawing.Image)m_pLocalizationResources.GetImage("ExclamationImage")).Save(m_sExclamationImagePath, System.Drawing.Imaging.ImageFormat.Png);
-                }
-            catch (Exception)
                 {
-                imgHtmlFragment = "";
+                    ((System.Drawing.Image)m_pLocalizationResources.GetImage("ExclamationImage")).Save(m_sExclamationImagePath, System.Drawing.Imaging.ImageFormat.Png);
+                }
+                catch (Exception)
+                {
+                    imgHtmlFragment = "";
                 }
             }
             return imgHtmlFragment;
@@ -450,7 +450,7 @@ namespace LocationSelectorCtrl
                                 m_adSummerWetBulb[i] = wx.coolingWetBulb[i];
                                 m_adMeanDailyRange[i] = wx.meanDailyRange[i];
                             }
-                            m_dElevation = (double)wx.elevation;
+                            m_dElevation = wx.elevation;
                             m_dWinterDryBulb = wx.heatingDryBulb;
                             m_dClearnessNumber = wx.clearness;
                         }
@@ -506,9 +506,9 @@ namespace LocationSelectorCtrl
                     int nIndex = 0;
                     foreach (Copy.ClimateData.ThorServiceV2.Station station in WeatherService.GetStations(lat, lng, MAX_WEATHER_STATIONS))
                     {
-                        double dLat = (double)station.Latitude;
-                        double dLng = (double)station.Longitude;
-                        double dDistance = (double)station.Distance;
+                        double dLat = station.Latitude;
+                        double dLng = station.Longitude;
+                        double dDistance = station.Distance;
                         string sStationId = station.Id.ToString();
                         
                         // Keeps the previously chosen station selected if it is still in the new
@@ -675,12 +675,12 @@ namespace LocationSelectorCtrl
         /// </summary>
         public double getLatitude()
         {
-            return m_dLatitude * (Math.PI / 180.0f);
+            return m_dLatitude * (Math.PI / 180.0);
         }
 
         public double getLongitude()
         {
-            return (m_dLongitude * (Math.PI / 180.0f));
+            return (m_dLongitude * (Math.PI / 180.0));
         }
 
         public double getTimeZone()
@@ -1136,11 +1136,10 @@ namespace LocationSelectorCtrl
         private void webBrowser_Navigating(object sender, EventArgs e)
         {
             //Get the underlying ActiveX control and set its silent property to true	
-            object activeXwebBrowser = webBrowser.GetType().InvokeMember("ActiveXInstance",
+            dynamic activeXwebBrowser = webBrowser.GetType().InvokeMember("ActiveXInstance",
                                                    BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.NonPublic, null,
                                                    webBrowser, new object[] { });
-            dynamic d = activeXwebBrowser;
-            d.Silent = true;
+            activeXwebBrowser.Silent = true;
         }
     }
 }

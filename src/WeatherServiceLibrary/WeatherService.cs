@@ -44,7 +44,7 @@ namespace WeatherServiceLibrary
 
         public static async Task DownloadWeatherFilesAsync(string targetPath, string latitude, string longitude)
         {
-            String weatherZipPath = Path.Combine(targetPath, "weather.zip");
+            string weatherZipPath = Path.Combine(targetPath, "weather.zip");
             using (HttpClient client = new HttpClient())
             {
                 client.Timeout = TimeSpan.FromSeconds(120);
